@@ -1,0 +1,4 @@
+namespace SnailQuest.Controls
+{
+    public enum SnailDirection { Left, Right, Up, Down }
+}
