@@ -691,7 +691,7 @@ namespace SnailQuest
                                     {
 
                                         s.IsDying = true;
-                                        s.Born(null);
+                                        s.Born(() => s.ResetAnimations());
                                     });
                                     break;
                                 }

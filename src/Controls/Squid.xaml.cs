@@ -134,8 +134,10 @@ namespace SnailQuest.Controls
         {
             Storyboard sb = (Storyboard)this.FindResource("sbDie");
 
-            sb.Completed += (s, e) =>
+            EventHandler dieCompleted = null;
+            dieCompleted = (s, e) =>
             {
+                sb.Completed -= dieCompleted;
                 lastSquidMovements.Clear();
 
                 if (endAnimationCallback != null)
@@ -143,6 +145,7 @@ namespace SnailQuest.Controls
                     endAnimationCallback();
                 }
             };
+            sb.Completed += dieCompleted;
 
             this.IsDying = true;
 
@@ -195,13 +198,16 @@ namespace SnailQuest.Controls
             sb.Begin();
 
             Storyboard sbBorn = (Storyboard)this.FindResource("sbBorn");
-            sbBorn.Completed += (s, e) =>
+            EventHandler bornCompleted = null;
+            bornCompleted = (s, e) =>
             {
+                sbBorn.Completed -= bornCompleted;
                 if (endAnimationCallback != null)
                 {
                     endAnimationCallback();
                 }
             };
+            sbBorn.Completed += bornCompleted;
 
             sbBorn.Begin();
         }
