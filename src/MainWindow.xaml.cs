@@ -93,18 +93,18 @@ namespace SnailQuest
             ResetPositions();
 
             // Start squids moving after the snail. Every 'animationMs' milliseconds, tell the squids to move as well.
-            IDisposable d = Observable.Interval(TimeSpan.FromMilliseconds((double)animationMs)).ObserveOnDispatcher().Subscribe(e =>
+            Observable.Interval(TimeSpan.FromMilliseconds(animationMs)).ObserveOnDispatcher().Subscribe(e =>
             {
                 if (!movementHalted)
                 {
                     // Point = Starting location (cell, not pixel), Vector = Final move location (cell, not pixel)
-                    int snailX = (int)((double)snail.GetValue(Canvas.LeftProperty) / (double)cellWidth);
-                    int snailY = (int)((double)snail.GetValue(Canvas.TopProperty) / (double)cellWidth);
+                    int snailX = (int)((double)snail.GetValue(Canvas.LeftProperty) / cellWidth);
+                    int snailY = (int)((double)snail.GetValue(Canvas.TopProperty) / cellWidth);
                     foreach (Squid s in squids)
                     {
                         if (!s.IsDying) 
                         {
-                            s.ChaseSnail(new Point((double)snailX, (double)snailY));
+                            s.ChaseSnail(new Point(snailX, snailY));
                             s.TryProcessNextAnimation();
                         }
                     }
@@ -112,7 +112,7 @@ namespace SnailQuest
             });
             
             // Test collisions between snail, squids and starfish.
-            IDisposable d2 = Observable.Interval(TimeSpan.FromMilliseconds((double)animationMs)).ObserveOnDispatcher().Subscribe(e =>
+            Observable.Interval(TimeSpan.FromMilliseconds(animationMs)).ObserveOnDispatcher().Subscribe(e =>
             {
                 TestCollisions();
             });
@@ -129,8 +129,6 @@ namespace SnailQuest
 
         private void TestCollisions()
         {
-            Point snailPointBegin = snail.GetCellPoint();
-
             bool removeLive = false;
 
             Rect snailRect = snail.GetRect(cnvMain);
@@ -155,12 +153,10 @@ namespace SnailQuest
 
                 // TEST COLLISION BETWEEN SQUIDS AND THROWN STARFISHES
 
-                foreach (Starfish sf in starfishes)
+                foreach (Starfish starfish in starfishes)
                 {
-                    if (!sf.IsMoving) { continue; }// Don't test collision for starfishes that aren't moving.
+                    if (!starfish.IsMoving) { continue; }// Don't test collision for starfishes that aren't moving.
 
-                    Starfish starfish = (Starfish)sf;
-                    
                     Point cellPoint = starfish.GetCellPoint();
 
                     double minWidth = (cellPoint.X < snailPoint.X) ? cellPoint.X : snailPoint.X;
@@ -193,13 +189,9 @@ namespace SnailQuest
 
             // TEST COLLISION BETWEEN STARFISHES AND SNAIL
 
-            bool testNeeded = false;
-            
-            foreach (Starfish sf in starfishes)
+            foreach (Starfish starfish in starfishes)
             {
-                if (sf.Visibility != Visibility.Visible) { continue; }
-
-                Starfish starfish = (Starfish)sf;
+                if (starfish.Visibility != Visibility.Visible) { continue; }
 
                 Rect starfishRect = starfish.GetRect(cnvMain);
                 Point starfishPoint = starfish.GetCellPoint();
@@ -207,7 +199,6 @@ namespace SnailQuest
                 if (snailRect.IntersectsWith(starfishRect))
                 {
                     irrKlangEngine.Play2D("Sounds\\Reload.wav");
-                    testNeeded = true;
                     starfish.Visibility = Visibility.Hidden;
                     AddStarfish(starfish);
                     mazeValues[(int)starfishPoint.X, (int)starfishPoint.Y] = ' ';
@@ -495,7 +486,7 @@ namespace SnailQuest
             {
                 snail.Die(() => { this.ResetPositions(); });
                 snail.ResetAnimations();
-                gameOverScreen.Text = String.Format("Game Over");
+                gameOverScreen.Text = "Game Over";
 
                 Storyboard sb = this.FindResource("sbGameOver") as Storyboard;
                 sb.Begin();
@@ -516,7 +507,7 @@ namespace SnailQuest
                 snail.Die(() => { this.ResetPositions(); });
                 snail.ResetAnimations();
 
-                IDisposable d3 = Observable.Take(Observable.Interval(TimeSpan.FromMilliseconds(3000)), 1).Subscribe(e =>
+                Observable.Interval(TimeSpan.FromMilliseconds(3000)).Take(1).Subscribe(e =>
                 {
                     PlayStage1Music();
                     movementHalted = false;
@@ -535,7 +526,7 @@ namespace SnailQuest
             if (!File.Exists(path))
             {
                 midiHelper.StopAll();
-                gameOverScreen.Text = String.Format("Congratulations!");
+                gameOverScreen.Text = "Congratulations!";
                 Storyboard sb1 = this.FindResource("sbGameOver") as Storyboard;
                 sb1.Begin();
                 midiHelper.Play("km_ending", () =>
@@ -553,7 +544,7 @@ namespace SnailQuest
                 irrKlangEngine.Play2D("Sounds\\bjp.wav", false);
 
                 AddScore(200);
-                IDisposable d3 = Observable.Take(Observable.Interval(TimeSpan.FromMilliseconds(3000)), 1).Subscribe(e =>
+                Observable.Interval(TimeSpan.FromMilliseconds(3000)).Take(1).Subscribe(e =>
                     {
                             this.Dispatcher.Invoke(new Action(() =>
                             {
@@ -563,12 +554,12 @@ namespace SnailQuest
                                 levelScreen.LevelNumber = level;
                                 Storyboard sb = this.FindResource("sbLevel") as Storyboard;
                                 sb.Begin();
-                                midiHelper.Play("km_start", new MidiHelper.NoArgDelegate(() =>
+                                midiHelper.Play("km_start", () =>
                                 {
                                     movementHalted = false;
                                     PlayStage2Music();
 
-                                }));
+                                });
                             }));               
                     });
             }
@@ -613,11 +604,11 @@ namespace SnailQuest
                     sb.Begin();
 
                     midiHelper.StopAll();
-                    midiHelper.Play("km_start", new MidiHelper.NoArgDelegate(() =>
+                    midiHelper.Play("km_start", () =>
                     {
                         movementHalted = false;
                         PlayStage1Music();
-                    }));
+                    });
                 }
                 else
                 {
@@ -668,7 +659,7 @@ namespace SnailQuest
                             }
                         }
                         irrKlangEngine.Play2D("Sounds\\boomerang.wav");
-                        starfish.Throw(starfishPoint1, starfishPoint2, TimeSpan.FromMilliseconds(animationMs / 3d * (double)displace), () =>
+                        starfish.Throw(starfishPoint1, starfishPoint2, TimeSpan.FromMilliseconds(animationMs / 3d * displace), () =>
                         {
                             Point starfishPoint = starfish.GetCellPoint();
                             foreach (Squid s in squids)

@@ -49,7 +49,7 @@ namespace SnailQuest.Controls
         private bool  _movementHalted;
 
         private static DependencyProperty ColorProperty = DependencyProperty.Register("Brush", 
-            typeof(Brush), typeof(SnailQuest.Controls.Squid),
+            typeof(Brush), typeof(Squid),
             new PropertyMetadata(ColorChanged));
 
         private bool _isDying;
@@ -305,10 +305,8 @@ namespace SnailQuest.Controls
 
         public void ChaseSnail(Point snailPoint)
         {
-            Squid squid = this;
-
-            int squidLeft = (int)((double)squid.GetValue(Canvas.LeftProperty) / cellWidth);
-            int squidTop = (int)((double)squid.GetValue(Canvas.TopProperty) / cellWidth);
+            int squidLeft = (int)((double)this.GetValue(Canvas.LeftProperty) / cellWidth);
+            int squidTop = (int)((double)this.GetValue(Canvas.TopProperty) / cellWidth);
 
             Point squidPoint = new Point(squidLeft, squidTop);
 
@@ -482,7 +480,7 @@ namespace SnailQuest.Controls
             x = (int)left / 60;
             y = (int)top / 60;
 
-            return new Point((double)x, (double)y);
+            return new Point(x, y);
         }
 
         public Rect GetRect(Canvas canvas)

@@ -32,7 +32,7 @@ namespace SnailQuest.Controls
             x = (int)left / cellWidth;
             y = (int)top / cellWidth;
 
-            return new Point((double)x, (double)y);
+            return new Point(x, y);
         }
 
         public Rect GetRect(Canvas canvas)

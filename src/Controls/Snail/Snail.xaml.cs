@@ -34,7 +34,6 @@ namespace SnailQuest.Controls
             InitializeComponent();
             OriginalCellPoint = new Point(-1, -1);
             snailDirection = SnailDirection.Left;
-            MazeValues = MazeValues;
 
             SetValue(Canvas.LeftProperty, (snailX * cellWidth) + 15d);
             SetValue(Canvas.TopProperty, (snailY * cellWidth) + 15d);
