@@ -169,7 +169,7 @@ namespace SnailQuest.Controls
 
             squidAnimationQueue.Clear();
 
-            Point absoluteCoordsPoint = new Point(15 + cellPoint.X * 60, 15 + cellPoint.Y * 60);
+            Point absoluteCoordsPoint = new Point(15 + cellPoint.X * cellWidth, 15 + cellPoint.Y * cellWidth);
 
             var opacityAnimation = new DoubleAnimation()
             {
@@ -477,8 +477,8 @@ namespace SnailQuest.Controls
             top = (double)this.GetValue(Canvas.TopProperty);
 
             int x, y;
-            x = (int)left / 60;
-            y = (int)top / 60;
+            x = (int)left / cellWidth;
+            y = (int)top / cellWidth;
 
             return new Point(x, y);
         }
