@@ -617,44 +617,44 @@ namespace SnailQuest
                         Point starfishPoint1 = snail.GetCellPoint();
                         Starfish starfish = RemoveStarfish();
 
-                        int xTp = 0;
-                        int yTp = 0;
+                        int directionX = 0;
+                        int directionY = 0;
 
                         switch (snail.SnailDirection)
                         {
                             case SnailDirection.Right:
-                                xTp = 1;
-                                yTp = 0;
+                                directionX = 1;
+                                directionY = 0;
                                 break;
                             case SnailDirection.Left:
-                                xTp = -1;
-                                yTp = 0;
+                                directionX = -1;
+                                directionY = 0;
                                 break;
                             case SnailDirection.Down:
-                                xTp = 0;
-                                yTp = 1;
+                                directionX = 0;
+                                directionY = 1;
                                 break;
                             case SnailDirection.Up:
-                                xTp = 0;
-                                yTp = -1;
+                                directionX = 0;
+                                directionY = -1;
                                 break;
                         }
 
-                        int enemyX = (int)(starfishPoint1.X);
-                        int enemyY = (int)(starfishPoint1.Y);
+                        int targetX = (int)(starfishPoint1.X);
+                        int targetY = (int)(starfishPoint1.Y);
 
-                        Point starfishPoint2 = new Point(enemyX, enemyY);
+                        Point starfishPoint2 = new Point(targetX, targetY);
 
                         int displace = 0;
                         for (int d = 1; d <= 3; d++)
                         {
-                            enemyX = (int)(starfishPoint1.X + d * xTp);
-                            enemyY = (int)(starfishPoint1.Y + d * yTp);
+                            targetX = (int)(starfishPoint1.X + d * directionX);
+                            targetY = (int)(starfishPoint1.Y + d * directionY);
 
-                            if ((enemyX >= 0) && (enemyX < mazeWidth) && (enemyY >= 0) && (enemyY < mazeHeight))
+                            if ((targetX >= 0) && (targetX < mazeWidth) && (targetY >= 0) && (targetY < mazeHeight))
                             {
-                                if (mazeValues[enemyX, enemyY] == '1') { break; }
-                                starfishPoint2 = new Point(enemyX, enemyY);
+                                if (mazeValues[targetX, targetY] == '1') { break; }
+                                starfishPoint2 = new Point(targetX, targetY);
                                 displace = d;
                             }
                         }
