@@ -48,7 +48,7 @@ namespace SnailQuest.Controls
 
         private bool  _movementHalted;
 
-        private static DependencyProperty ColorProperty = DependencyProperty.Register("Brush", 
+        private static DependencyProperty ColorProperty = DependencyProperty.Register("Color", 
             typeof(Brush), typeof(Squid),
             new PropertyMetadata(ColorChanged));
 
@@ -171,29 +171,29 @@ namespace SnailQuest.Controls
 
             Point absoluteCoordsPoint = new Point(15 + cellPoint.X * cellWidth, 15 + cellPoint.Y * cellWidth);
 
-            var opacityAnimation = new DoubleAnimation()
+            var animationX = new DoubleAnimation()
             {
                 From = absoluteCoordsPoint.X,
                 To = absoluteCoordsPoint.X,
                 Duration = TimeSpan.FromMilliseconds(50)
             };
 
-            var opacityAnimation2 = new DoubleAnimation()
+            var animationY = new DoubleAnimation()
             {
                 From = absoluteCoordsPoint.Y,
                 To = absoluteCoordsPoint.Y,
                 Duration = TimeSpan.FromMilliseconds(50)
             };
 
-            Storyboard.SetTarget(opacityAnimation, this);
-            Storyboard.SetTargetProperty(opacityAnimation, new PropertyPath("(Canvas.Left)"));
+            Storyboard.SetTarget(animationX, this);
+            Storyboard.SetTargetProperty(animationX, new PropertyPath("(Canvas.Left)"));
 
-            Storyboard.SetTarget(opacityAnimation2, this);
-            Storyboard.SetTargetProperty(opacityAnimation2, new PropertyPath("(Canvas.Top)"));
+            Storyboard.SetTarget(animationY, this);
+            Storyboard.SetTargetProperty(animationY, new PropertyPath("(Canvas.Top)"));
 
             var sb = new Storyboard()
             {
-                Children = { opacityAnimation, opacityAnimation2 }
+                Children = { animationX, animationY }
             };
             sb.Begin();
 
@@ -225,8 +225,8 @@ namespace SnailQuest.Controls
         {
             if (queue.Count > 0) 
             {
-                Point top_left = queue.Dequeue();
-                AnimateTopLeft(top_left, animal, sb);
+                Point deltaPoint = queue.Dequeue();
+                AnimateTopLeft(deltaPoint, animal, sb);
             }
         }
 
